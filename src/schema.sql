@@ -1,0 +1,17 @@
+-- WMS 接口用到的表和视图（SQLite 上运行的最简形式，列名与 SQL 一致）
+-- 视图的基表在代码中出现时建为基表上的视图，否则以同列的表代替
+
+-- 基础资料
+CREATE TABLE b_looksub (id TEXT PRIMARY KEY, lookid TEXT, name TEXT);
+CREATE TABLE b_style (id TEXT PRIMARY KEY, styleid TEXT, s_name TEXT, helpid TEXT, brand_id TEXT, st_year TEXT, st_month TEXT,
+    j_price REAL, x_price REAL, j_cost REAL, cr_date TEXT, update_date TEXT, states INTEGER, updatetime INTEGER);
+CREATE VIEW view_b_style AS SELECT * FROM b_style;
+CREATE TABLE b_color (id TEXT PRIMARY KEY, colorid TEXT, colorname TEXT, states INTEGER, updatetime INTEGER);
+CREATE TABLE b_size (id TEXT PRIMARY KEY, sizeid TEXT, sizename TEXT, states INTEGER, updatetime INTEGER);
+CREATE TABLE b_clothing (id TEXT PRIMARY KEY, clothingid TEXT, style_id TEXT, styleid TEXT, color_id TEXT, colorid TEXT, size_id TEXT, sizeid TEXT,
+    j_cost REAL, j_price REAL, x_price REAL, updatetime INTEGER);
+CREATE VIEW view_b_clothing AS SELECT * FROM b_clothing;
+CREATE TABLE b_depot (id TEXT PRIMARY KEY, depotid TEXT, s_name TEXT, d_type INTEGER, parentid TEXT, wms_depot_set INTEGER, zmlockdate TEXT,
+    st_province TEXT, st_lx_name TEXT, st_phone TEXT, st_tel TEXT, st_add TEXT, st_fax TEXT, st_number TEXT);
+CREATE VIEW view_b_depot AS SELECT * FROM b_depot;
+CREATE TABLE view_b_stock (depot_id TEXT, clothing_id TEXT, k_num INTEGER, p_num INTEGER);
