@@ -170,12 +170,12 @@ AND NOT EXISTS (SELECT 1 FROM view_u_outdepot uo where A.id=uo.cz_id) ";
             }
             if (p.ContainsKey("crdate_begin")) {
                 if (!string.IsNullOrEmpty(p.GetString("crdate_begin"))) {
-                    sqltxt += " AND CONVERT(VARCHAR(19), A.cr_date, 120)>=@crdate_begin ";
+                    sqltxt += " AND CONVERT(VARCHAR(19), A.crdate, 120)>=@crdate_begin ";
                 }
             }
             if (p.ContainsKey("crdate_end")) {
                 if (!string.IsNullOrEmpty(p.GetString("crdate_end"))) {
-                    sqltxt += " AND CONVERT(VARCHAR(19), A.cr_date, 120)<=@crdate_end ";
+                    sqltxt += " AND CONVERT(VARCHAR(19), A.crdate, 120)<=@crdate_end ";
                 }
             }
             if (p.ContainsKey("depotid")) {

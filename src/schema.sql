@@ -15,3 +15,39 @@ CREATE TABLE b_depot (id TEXT PRIMARY KEY, depotid TEXT, s_name TEXT, d_type INT
     st_province TEXT, st_lx_name TEXT, st_phone TEXT, st_tel TEXT, st_add TEXT, st_fax TEXT, st_number TEXT);
 CREATE VIEW view_b_depot AS SELECT * FROM b_depot;
 CREATE TABLE view_b_stock (depot_id TEXT, clothing_id TEXT, k_num INTEGER, p_num INTEGER);
+CREATE TABLE view_b_supplier (id TEXT PRIMARY KEY, supplierid TEXT, s_name TEXT, states INTEGER, cr_date TEXT);
+
+-- 盘点单
+CREATE TABLE u_inventory (id TEXT PRIMARY KEY, code TEXT, bill TEXT, depot_id TEXT, set_date TEXT, d_type INTEGER, cr_date TEXT, cr_name TEXT,
+    chk_sure INTEGER DEFAULT 0, sure INTEGER DEFAULT 0, comment TEXT, znums INTEGER, spsums REAL, jcsums REAL, xpsums REAL, jpsums REAL);
+CREATE VIEW view_u_inventory AS SELECT * FROM u_inventory;
+CREATE TABLE u_inventorystyle (id TEXT PRIMARY KEY, code TEXT, boxid TEXT, style_id TEXT, nums INTEGER, j_cost REAL, j_price REAL, x_price REAL,
+    discount REAL, s_price REAL, comment TEXT);
+CREATE TABLE u_inventorysub (id TEXT PRIMARY KEY, code TEXT, style_code TEXT, clothing_id TEXT, nums INTEGER, j_cost REAL, j_price REAL, x_price REAL,
+    discount REAL, s_price REAL, comment TEXT);
+
+-- 入库计划单、入库单
+CREATE TABLE view_u_indepotplan (id TEXT PRIMARY KEY, code TEXT, set_date TEXT, crdate TEXT, cr_name TEXT, selltype TEXT, salestype TEXT,
+    depot_id TEXT, supplier_id TEXT, znums INTEGER, comment TEXT, sure INTEGER);
+CREATE TABLE view_u_indepotplansub (id TEXT PRIMARY KEY, code TEXT, clothing_id TEXT, nums INTEGER);
+CREATE TABLE u_indepot (id TEXT PRIMARY KEY, code TEXT, bill TEXT, cz_id TEXT, depot_id TEXT, supplier_id TEXT, set_date TEXT, crdate TEXT, cr_name TEXT,
+    chk_sure INTEGER DEFAULT 0, sure INTEGER DEFAULT 0, chk_date TEXT, chk_name TEXT, comment TEXT,
+    znums INTEGER, spsums REAL, jcsums REAL, xpsums REAL, jpsums REAL);
+CREATE VIEW view_u_indepot AS SELECT * FROM u_indepot;
+CREATE TABLE u_indepotstyle (id TEXT PRIMARY KEY, code TEXT, boxid TEXT, style_id TEXT, nums INTEGER, j_cost REAL, j_price REAL, x_price REAL,
+    discount REAL, s_price REAL, comment TEXT);
+CREATE TABLE u_indepotsub (id TEXT PRIMARY KEY, code TEXT, style_code TEXT, clothing_id TEXT, nums INTEGER, j_cost REAL, j_price REAL, x_price REAL,
+    discount REAL, s_price REAL, comment TEXT);
+
+-- 出库计划单、出库单
+CREATE TABLE view_u_outdepotplan (id TEXT PRIMARY KEY, code TEXT, set_date TEXT, crdate TEXT, cr_name TEXT, selltype TEXT, salestype TEXT,
+    depot_id TEXT, supplier_id TEXT, znums INTEGER, comment TEXT, sure INTEGER);
+CREATE TABLE view_u_outdepotplansub (id TEXT PRIMARY KEY, code TEXT, clothing_id TEXT, nums INTEGER);
+CREATE TABLE u_outdepot (id TEXT PRIMARY KEY, code TEXT, bill TEXT, cz_id TEXT, depot_id TEXT, supplier_id TEXT, set_date TEXT, crdate TEXT, cr_name TEXT,
+    chk_sure INTEGER DEFAULT 0, sure INTEGER DEFAULT 0, chk_date TEXT, chk_name TEXT, comment TEXT,
+    znums INTEGER, spsums REAL, jcsums REAL, xpsums REAL, jpsums REAL);
+CREATE VIEW view_u_outdepot AS SELECT * FROM u_outdepot;
+CREATE TABLE u_outdepotstyle (id TEXT PRIMARY KEY, code TEXT, boxid TEXT, style_id TEXT, nums INTEGER, j_cost REAL, j_price REAL, x_price REAL,
+    discount REAL, s_price REAL, comment TEXT);
+CREATE TABLE u_outdepotsub (id TEXT PRIMARY KEY, code TEXT, style_code TEXT, clothing_id TEXT, nums INTEGER, j_cost REAL, j_price REAL, x_price REAL,
+    discount REAL, s_price REAL, comment TEXT);

@@ -23,6 +23,24 @@ namespace BRARINO.WmsIntf.DataAccess.Tests
             db.Dispose();
         }
 
+        /// <summary>
+        /// 调用方给出的明细：A1、A2 属款式 S1，B1 属 S2 且数量为 0
+        /// </summary>
+        protected const string Sub = "SELECT 'A1' AS clothingid, 2 AS nums UNION ALL SELECT 'A2', 1 UNION ALL SELECT 'B1', 0";
+
+        /// <summary>
+        /// 单据明细：款式行 boxid:style_id:nums | 条码行 clothingid:nums:boxid | 表头 znums:spsums:jcsums:xpsums:jpsums
+        /// </summary>
+        protected string Lines(string table, string id)
+        {
+            var styles = db.Query("select boxid, style_id, nums from " + table + "style where code=@id order by boxid", new { id });
+            var subs = db.Query("select b.clothingid, a.nums, c.boxid from " + table + "sub a join b_clothing b on a.clothing_id=b.id join "
+                + table + "style c on a.style_code=c.id where a.code=@id order by 1", new { id });
+            var head = db.QueryItem("select znums, spsums, jcsums, xpsums, jpsums from " + table + " where id=@id", new { id });
+            return string.Join(",", styles.ConvertAll(x => x["boxid"] + ":" + x["style_id"] + ":" + x["nums"])) + "|"
+                + string.Join(",", subs.ConvertAll(x => x["clothingid"] + ":" + x["nums"] + ":" + x["boxid"])) + "|" + string.Join(":", head.Values);
+        }
+
         protected static DbObject P(params string[] pairs)
         {
             DbObject p = new DbObject();

@@ -12,3 +12,13 @@ INSERT INTO b_clothing VALUES ('K1', 'A1', 'S1', 'ST001', 'C1', '01', 'Z1', 'S',
 INSERT INTO b_depot VALUES ('D1', 'W01', '总仓', 1, 'M0', 1, NULL, '广东', '张三', NULL, '020-1', '广州路1号', '顺丰', 'SF'),
     ('D2', 'S01', '门店', 90, 'M1', 0, '2026-06-30 00:00:00', '浙江', '李四', '138', '0571-2', '杭州路2号', '', '');
 INSERT INTO view_b_stock VALUES ('D1', 'K1', 5, 1), ('D1', 'K1', 3, 0), ('D1', 'K2', 2, 2), ('D2', 'K1', 7, 0);
+-- 供应商（P3 停用）、入库计划（IP3 未审核，IP4 非 WMS 仓），出库计划同入库计划
+INSERT INTO view_b_supplier VALUES ('P1', 'SUP01', '供应商一', 1, '2026-01-02 00:00:00'), ('P2', 'SUP02', '供应商二', 1, '2026-01-01 00:00:00'),
+    ('P3', 'SUP03', '停用', 0, '2025-01-01 00:00:00');
+INSERT INTO view_u_indepotplan VALUES ('IP1', 'RP001', '2026-05-01', '2026-05-01 09:00:00', '王五', '正价', '批发', 'D1', 'P1', 3, '备注', 1),
+    ('IP2', 'RP002', '2026-05-03', '2026-05-03 09:00:00', '王五', NULL, NULL, 'D1', 'P2', 1, NULL, 1),
+    ('IP3', 'RP003', '2026-05-03', '2026-05-03 10:00:00', '王五', NULL, NULL, 'D1', 'P2', 1, NULL, 0),
+    ('IP4', 'RP004', '2026-05-03', '2026-05-03 11:00:00', '王五', NULL, NULL, 'D2', 'P2', 1, NULL, 1);
+INSERT INTO view_u_indepotplansub VALUES ('IPS1', 'IP1', 'K1', 2), ('IPS2', 'IP1', 'K2', 1), ('IPS3', 'IP2', 'K3', 1);
+INSERT INTO view_u_outdepotplan SELECT * FROM view_u_indepotplan;
+INSERT INTO view_u_outdepotplansub SELECT * FROM view_u_indepotplansub;
