@@ -51,3 +51,22 @@ CREATE TABLE u_outdepotstyle (id TEXT PRIMARY KEY, code TEXT, boxid TEXT, style_
     discount REAL, s_price REAL, comment TEXT);
 CREATE TABLE u_outdepotsub (id TEXT PRIMARY KEY, code TEXT, style_code TEXT, clothing_id TEXT, nums INTEGER, j_cost REAL, j_price REAL, x_price REAL,
     discount REAL, s_price REAL, comment TEXT);
+
+-- 调出单、扫描记录
+CREATE TABLE u_outindent (id TEXT PRIMARY KEY, code TEXT, bill TEXT, set_date TEXT, crdate TEXT, cr_name TEXT, selltype TEXT, salestype TEXT,
+    setdepot_id TEXT, depot_id TEXT, znums INTEGER, comment TEXT, sure INTEGER DEFAULT 0, states INTEGER DEFAULT 0);
+CREATE VIEW view_u_outindent AS SELECT * FROM u_outindent;
+CREATE TABLE u_outindentsub (id TEXT PRIMARY KEY, code TEXT, clothing_id TEXT, nums INTEGER, j_cost REAL, j_price REAL, x_price REAL,
+    s_price REAL, discount REAL);
+CREATE VIEW view_u_outindentsub AS SELECT * FROM u_outindentsub;
+CREATE TABLE u_tmtake (id TEXT PRIMARY KEY, code TEXT, clothing_id TEXT, nums INTEGER, d_nums INTEGER, update_date TEXT, update_name TEXT);
+
+-- 发货单
+CREATE TABLE u_sell (id TEXT PRIMARY KEY, code TEXT, bill TEXT, cz_id TEXT, cybill_id TEXT, set_date TEXT, crdate TEXT, cr_name TEXT,
+    selltype TEXT, salestype TEXT, setdepot_id TEXT, depot_id TEXT, d_type INTEGER, bypick INTEGER, byselljh INTEGER, states INTEGER DEFAULT 0,
+    chk_sure INTEGER DEFAULT 0, sure INTEGER DEFAULT 0, chk_date TEXT, chk_zdr_id TEXT, chk_name TEXT, comment TEXT,
+    znums INTEGER, spsums REAL, jcsums REAL, xpsums REAL, jpsums REAL);
+CREATE TABLE u_sellstyle (id TEXT PRIMARY KEY, code TEXT, boxid TEXT, style_id TEXT, nums INTEGER, j_cost REAL, j_price REAL, x_price REAL,
+    discount REAL, s_price REAL, nums_enddate TEXT, sums_enddate TEXT);
+CREATE TABLE u_sellsub (id TEXT PRIMARY KEY, code TEXT, style_code TEXT, clothing_id TEXT, nums INTEGER, j_cost REAL, j_price REAL, x_price REAL,
+    discount REAL, s_price REAL);

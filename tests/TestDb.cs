@@ -33,7 +33,7 @@ namespace BRARINO.WmsIntf.DataAccess.Tests
         /// </summary>
         protected string Lines(string table, string id)
         {
-            var styles = db.Query("select boxid, style_id, nums from " + table + "style where code=@id order by boxid", new { id });
+            var styles = db.Query("select boxid, style_id, nums from " + table + "style where code=@id order by boxid, style_id", new { id });
             var subs = db.Query("select b.clothingid, a.nums, c.boxid from " + table + "sub a join b_clothing b on a.clothing_id=b.id join "
                 + table + "style c on a.style_code=c.id where a.code=@id order by 1", new { id });
             var head = db.QueryItem("select znums, spsums, jcsums, xpsums, jpsums from " + table + " where id=@id", new { id });

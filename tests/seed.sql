@@ -22,3 +22,9 @@ INSERT INTO view_u_indepotplan VALUES ('IP1', 'RP001', '2026-05-01', '2026-05-01
 INSERT INTO view_u_indepotplansub VALUES ('IPS1', 'IP1', 'K1', 2), ('IPS2', 'IP1', 'K2', 1), ('IPS3', 'IP2', 'K3', 1);
 INSERT INTO view_u_outdepotplan SELECT * FROM view_u_indepotplan;
 INSERT INTO view_u_outdepotplansub SELECT * FROM view_u_indepotplansub;
+-- 调出单（DB002 已确认，DB003 调入非 WMS 仓）
+INSERT INTO u_outindent VALUES ('OI1', 'DB001', NULL, '2026-06-01', '2026-06-01 09:00:00', '王五', NULL, NULL, 'D2', 'D1', 5, '调拨', 0, 0),
+    ('OI2', 'DB002', NULL, '2026-06-02', '2026-06-02 09:00:00', '王五', NULL, NULL, 'D2', 'D1', 1, NULL, 1, 0),
+    ('OI3', 'DB003', NULL, '2026-06-03', '2026-06-03 09:00:00', '王五', NULL, NULL, 'D1', 'D2', 1, NULL, 0, 0),
+    ('OI4', 'DB004', NULL, '2026-06-04', '2026-06-04 09:00:00', '王五', NULL, NULL, 'D2', 'D1', 1, NULL, 0, 0);
+INSERT INTO u_outindentsub VALUES ('OS1', 'OI1', 'K1', 3, 40, 50, 100, 90, 0.9), ('OS2', 'OI1', 'K2', 2, 40, 50, 100, 90, 0.9);
