@@ -70,3 +70,27 @@ CREATE TABLE u_sellstyle (id TEXT PRIMARY KEY, code TEXT, boxid TEXT, style_id T
     discount REAL, s_price REAL, nums_enddate TEXT, sums_enddate TEXT);
 CREATE TABLE u_sellsub (id TEXT PRIMARY KEY, code TEXT, style_code TEXT, clothing_id TEXT, nums INTEGER, j_cost REAL, j_price REAL, x_price REAL,
     discount REAL, s_price REAL);
+
+-- 移库计划、移库单、移库发货单、物流
+CREATE TABLE u_moveplan (id TEXT PRIMARY KEY, code TEXT, d_type INTEGER, set_date TEXT, crdate TEXT, cr_name TEXT, selltype TEXT, salestype TEXT,
+    setdepot_id TEXT, depot_id TEXT, znums INTEGER, comment TEXT, sure INTEGER DEFAULT 0, states INTEGER DEFAULT 0, ov_sure INTEGER DEFAULT 0);
+CREATE VIEW view_u_moveplan AS SELECT * FROM u_moveplan;
+CREATE TABLE view_u_moveplansub (id TEXT PRIMARY KEY, code TEXT, clothing_id TEXT, nums INTEGER);
+CREATE TABLE u_move (id TEXT PRIMARY KEY, code TEXT, cz_id TEXT, setdepot_id TEXT, depot_id TEXT, set_date TEXT, comment TEXT,
+    chk_user INTEGER DEFAULT 0, sure INTEGER DEFAULT 0, states INTEGER DEFAULT 0, chk_sure INTEGER DEFAULT 0, chk_date TEXT, chk_name TEXT,
+    znums INTEGER, spsums REAL, jcsums REAL, xpsums REAL, jpsums REAL);
+CREATE VIEW view_u_move AS SELECT * FROM u_move;
+CREATE TABLE u_movestyle (id TEXT PRIMARY KEY, code TEXT, boxid TEXT, style_id TEXT, nums INTEGER, j_cost REAL, j_price REAL, x_price REAL,
+    discount REAL, s_price REAL, comment TEXT);
+CREATE TABLE u_movesub (id TEXT PRIMARY KEY, code TEXT, style_code TEXT, clothing_id TEXT, nums INTEGER, j_cost REAL, j_price REAL, x_price REAL,
+    discount REAL, s_price REAL, comment TEXT);
+CREATE TABLE u_msell (id TEXT PRIMARY KEY, code TEXT, cz_id TEXT, setdepot_id TEXT, depot_id TEXT, set_date TEXT, comment TEXT,
+    chk_user INTEGER DEFAULT 0, sure INTEGER DEFAULT 0, states INTEGER DEFAULT 0, chk_sure INTEGER DEFAULT 0, chk_date TEXT, chk_name TEXT,
+    znums INTEGER, spsums REAL, jcsums REAL, xpsums REAL, jpsums REAL);
+CREATE VIEW view_u_msell AS SELECT * FROM u_msell;
+CREATE TABLE u_msellstyle (id TEXT PRIMARY KEY, code TEXT, boxid TEXT, style_id TEXT, nums INTEGER, j_cost REAL, j_price REAL, x_price REAL,
+    discount REAL, s_price REAL, comment TEXT);
+CREATE TABLE u_msellsub (id TEXT PRIMARY KEY, code TEXT, style_code TEXT, clothing_id TEXT, nums INTEGER, j_cost REAL, j_price REAL, x_price REAL,
+    discount REAL, s_price REAL, comment TEXT);
+CREATE TABLE u_logistics (code TEXT PRIMARY KEY, set_name TEXT, set_province TEXT, set_phone TEXT, set_mobile TEXT, set_address TEXT,
+    get_name TEXT, get_province TEXT, get_phone TEXT, get_mobile TEXT, get_address TEXT, exp_name TEXT, comment TEXT);
