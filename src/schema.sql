@@ -94,3 +94,22 @@ CREATE TABLE u_msellsub (id TEXT PRIMARY KEY, code TEXT, style_code TEXT, clothi
     discount REAL, s_price REAL, comment TEXT);
 CREATE TABLE u_logistics (code TEXT PRIMARY KEY, set_name TEXT, set_province TEXT, set_phone TEXT, set_mobile TEXT, set_address TEXT,
     get_name TEXT, get_province TEXT, get_phone TEXT, get_mobile TEXT, get_address TEXT, exp_name TEXT, comment TEXT);
+CREATE VIEW view_u_sell AS SELECT * FROM u_sell;
+CREATE VIEW view_u_sellsub AS SELECT * FROM u_sellsub;
+CREATE TABLE u_sellpick (code TEXT PRIMARY KEY, states INTEGER, prn_count INTEGER, box_nums INTEGER, box_count INTEGER,
+    tz_name TEXT, tz_date TEXT, take_name TEXT, take_date TEXT);
+CREATE TABLE u_selljhcode (id TEXT PRIMARY KEY, cz_id TEXT);
+
+-- 装箱单、配货单
+CREATE TABLE u_tmbox (id TEXT PRIMARY KEY, code TEXT, cz_id TEXT, dtype INTEGER, znums INTEGER);
+CREATE VIEW view_u_tmbox AS SELECT * FROM u_tmbox;
+CREATE TABLE u_tmboxsub (id TEXT PRIMARY KEY, code TEXT, clothing_id TEXT, nums INTEGER);
+CREATE TABLE view_tmbox_parent_form (id TEXT, dtype INTEGER, chk_sure INTEGER);
+CREATE TABLE u_quota (id TEXT PRIMARY KEY, code TEXT, ov_sure INTEGER DEFAULT 0);
+CREATE VIEW view_u_quota AS SELECT * FROM u_quota;
+
+-- 客户与退货期限
+CREATE TABLE B_MERCHANT (id TEXT PRIMARY KEY, merchantid TEXT, s_name TEXT, by_back_control INTEGER, back_control_type TEXT);
+CREATE TABLE c_myn_oc_type (fh_typename TEXT, calc_name TEXT);
+CREATE TABLE c_myn_oc_s_mchstyle (fh_typename TEXT, salestype TEXT, merchant_id TEXT, style_id TEXT, nums_enddate TEXT, sums_enddate TEXT);
+CREATE TABLE c_myn_oc_s_mch (fh_typename TEXT, salestype TEXT, merchant_id TEXT, [DAYS] INTEGER);

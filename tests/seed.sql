@@ -37,3 +37,18 @@ INSERT INTO view_u_moveplansub VALUES ('MS1', 'MP1', 'K1', 2), ('MS2', 'MP1', 'K
 -- 盘点单：D1 审核过的最晚一张在 2026-07-10（未审核的和 d_type 2 的不算）
 INSERT INTO u_inventory (id, code, depot_id, set_date, d_type, chk_sure) VALUES ('V1', 'PD1', 'D1', '2026-07-10 00:00:00', 0, 1),
     ('V2', 'PD2', 'D1', '2026-08-01 00:00:00', 0, 0), ('V3', 'PD3', 'D1', '2026-09-01 00:00:00', 2, 1), ('V4', 'PD4', 'D2', '2026-05-01 00:00:00', 1, 1);
+-- 发货单（FH003 为差异发货单，FH004 发货仓非 WMS 仓），FH001 的明细、FH002 的物流和通知
+INSERT INTO u_sell (id, code, cz_id, set_date, crdate, selltype, salestype, setdepot_id, depot_id, d_type, bypick, comment) VALUES
+    ('SL1', 'FH001', 'Q1', '2026-08-01', '2026-08-01 09:00:00', '正价', '批发', 'D1', 'D2', 0, 1, '发货'),
+    ('SL2', 'FH002', NULL, '2026-08-02', '2026-08-02 09:00:00', '特价', '批发', 'D1', 'D2', 0, 1, NULL),
+    ('SL3', 'FH003', NULL, '2026-08-03', '2026-08-03 09:00:00', NULL, NULL, 'D1', 'D2', -1, 1, NULL),
+    ('SL4', 'FH004', NULL, '2026-08-04', '2026-08-04 09:00:00', NULL, NULL, 'D2', 'D1', 0, 1, NULL);
+INSERT INTO u_sellstyle (id, code, boxid, style_id, nums, j_cost, j_price, x_price, discount, s_price) VALUES ('SS1', 'SL1', 'L00001', 'S1', 3, 40, 50, 100, 1, 100);
+INSERT INTO u_sellsub VALUES ('SB1', 'SL1', 'SS1', 'K1', 2, 40, 50, 100, 1, 100), ('SB2', 'SL1', 'SS1', 'K2', 1, 40, 50, 100, 1, 100);
+INSERT INTO u_logistics (code, get_name, get_mobile, exp_name) VALUES ('SL2', '物流收货人', '139', 'EMS');
+INSERT INTO u_sellpick (code, states, tz_name, tz_date) VALUES ('SL2', 0, '通知人', '2026-08-05 10:00:00');
+INSERT INTO u_quota VALUES ('Q1', 'PH001', 0);
+INSERT INTO B_MERCHANT VALUES ('M1', 'MC01', '加盟商', 1, '按季节控制可退金额');
+INSERT INTO c_myn_oc_type VALUES ('正价', '按款式退货日期计算'), ('特价', '按单据退货日期计算');
+INSERT INTO c_myn_oc_s_mchstyle VALUES ('正价', '批发', 'M1', 'S1', '2026-12-31', '2027-01-31');
+INSERT INTO c_myn_oc_s_mch VALUES ('特价', '批发', 'M1', 30);
