@@ -104,11 +104,12 @@ namespace Cloud.Public
             {
                 param.Add(pair.Key, pair.Value);
             }
+            string sets = string.Join(",", param.Keys.Select(x => x + "=@" + x));
             foreach (var pair in Values(where))
             {
                 param.Add("w_" + pair.Key, pair.Value);
             }
-            return Execute("UPDATE " + table + " SET " + string.Join(",", Values(data).Select(x => x.Key + "=@" + x.Key)) + Where(where, "w_"), param);
+            return Execute("UPDATE " + table + " SET " + sets + Where(where, "w_"), param);
         }
 
         public int Delete(string table, object where)

@@ -26,7 +26,7 @@ namespace Cloud.Public
                 "(SELECT group_concat($2, $1) FROM $3)", Options);
             sql = Regex.Replace(sql, @"'\s*\+|\+\s*'", m => m.Value.Replace("+", "||"));
             sql = Calls(sql, "CONVERT", a => "SUBSTR(" + a[1] + ", 1, " + Regex.Match(a[0], @"\d+").Value + ")");
-            sql = Calls(sql, "CAST", a => Regex.IsMatch(a[0], @"\s+AS\s+DATE\s*$", Options) ? "DATE(" + Regex.Replace(a[0], @"\s+AS\s+DATE\s*$", "", Options) + ")" : null);
+            sql = Calls(sql, "CAST", a => Regex.Match(a[0], @"^(.+)\s+AS\s+DATE$", Options) is { Success: true } m ? "DATE(" + m.Groups[1].Value + ")" : null);
             sql = Calls(sql, "RIGHT", a => "SUBSTR(" + a[0] + ", -(" + a[1] + "))");
 
             List<string> result = new List<string>();
@@ -60,7 +60,7 @@ namespace Cloud.Public
                 char c = s[i];
                 if (c == '\'' || c == '[')
                 {
-                    i = s.IndexOf(c == '[' ? ']' : '\'', i + 1);
+                    i = Skip(s, i);
                 }
                 else if (c == '(')
                 {
@@ -90,16 +90,25 @@ namespace Cloud.Public
         }
 
         /// <summary>
-        /// 与 open 处的左括号配对的右括号位置；open 为 -1 时找所在括号的结束处（或文本末尾）
+        /// 跳过 i 处开始的字符串或 [名称]，返回其结束处
+        /// </summary>
+        private static int Skip(string s, int i)
+        {
+            int end = s.IndexOf(s[i] == '[' ? ']' : '\'', i + 1);
+            return end < 0 ? s.Length : end;
+        }
+
+        /// <summary>
+        /// open 之后第一个没有配对的右括号位置（open 为左括号时即与它配对的右括号），没有时为文本末尾
         /// </summary>
         private static int Close(string s, int open)
         {
             int depth = 0;
             for (int i = open + 1; i < s.Length; i++)
             {
-                if (s[i] == '\'')
+                if (s[i] == '\'' || s[i] == '[')
                 {
-                    i = s.IndexOf('\'', i + 1);
+                    i = Skip(s, i);
                 }
                 else if (s[i] == '(')
                 {
@@ -122,9 +131,9 @@ namespace Cloud.Public
             int depth = 0, start = 0;
             for (int i = 0; i < s.Length; i++)
             {
-                if (s[i] == '\'')
+                if (s[i] == '\'' || s[i] == '[')
                 {
-                    i = s.IndexOf('\'', i + 1);
+                    i = Skip(s, i);
                 }
                 else if (s[i] == '(')
                 {
@@ -312,6 +321,7 @@ namespace Cloud.Public
                     result.Add("UPDATE " + target + " AS " + alias + " SET " + SetColumns(Regex.Replace(body, @"^UPDATE\s+SET\s+", "", Options)) + " FROM " + source + " WHERE " + cond);
                 }
             }
+            // 先更新再插入：新插入的行不能再被更新一次
             if (insert != null)
             {
                 result.Add(insert);
