@@ -1,7 +1,6 @@
 // Stand-in for the missing framework Cloud.Public: the database access classes.
 // It stands in for SQL Server too: the project's T-SQL runs on SQLite (Microsoft.Data.Sqlite), changed on the way by TSql.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
