@@ -20,12 +20,8 @@ namespace BRARINO.WmsIntf.DataAccess.Tests
             Assert.False(da.ExistsInventoryBill(db, new { bill = "WMS1" }));
             da.AddInventory(db, new { id = "I1", code = "PD001", bill = "WMS1", depot_id = "D1", set_date = new DateTime(2026, 5, 1) });
             Assert.True(da.ExistsInventoryBill(db, new { bill = "WMS1" }));
-            da.AddInventoryStyleSub(db, Sub, "I1");
-            da.AddInventorySub(db, Sub, "I1");
-            da.UpdateInventorySummany(db, "I1");
-            Assert.Equal("L0001:S1:3,L0002:S2:0|A1:2:L0001,A2:1:L0001,B1:0:L0002|3:300:120:300:150", Lines("u_inventory", "I1"));
-            da.DeleteInDepotSubByNumsInZero(db, "I1");
-            Assert.Equal("L0001:S1:3|A1:2:L0001,A2:1:L0001|3:300:120:300:150", Lines("u_inventory", "I1"));
+            AssertBillFromSub("u_inventory", "I1", (sub, id) => da.AddInventoryStyleSub(db, sub, id), (sub, id) => da.AddInventorySub(db, sub, id),
+                id => da.UpdateInventorySummany(db, id), id => da.DeleteInDepotSubByNumsInZero(db, id));
         }
     }
 
@@ -73,12 +69,8 @@ namespace BRARINO.WmsIntf.DataAccess.Tests
             Assert.False(da.ExistsInDepotBill(db, new { bill = "WMS1" }));
             da.AddIndepot(db, new { id = "N1", code = "RK001", bill = "WMS1", cz_id = "IP1", depot_id = "D1", supplier_id = "P1" });
             Assert.True(da.ExistsInDepotBill(db, new { bill = "WMS1" }));
-            da.AddIndepotStyleSub(db, Sub, "N1");
-            da.AddIndepotSub(db, Sub, "N1");
-            da.UpdateInDepotSummany(db, "N1");
-            Assert.Equal("L0001:S1:3,L0002:S2:0|A1:2:L0001,A2:1:L0001,B1:0:L0002|3:300:120:300:150", Lines("u_indepot", "N1"));
-            da.DeleteInDepotSubByNumsInZero(db, "N1");
-            Assert.Equal("L0001:S1:3|A1:2:L0001,A2:1:L0001|3:300:120:300:150", Lines("u_indepot", "N1"));
+            AssertBillFromSub("u_indepot", "N1", (sub, id) => da.AddIndepotStyleSub(db, sub, id), (sub, id) => da.AddIndepotSub(db, sub, id),
+                id => da.UpdateInDepotSummany(db, id), id => da.DeleteInDepotSubByNumsInZero(db, id));
             da.chkSure(db, "u_indepot", new { chk_sure = 1, chk_date = new DateTime(2026, 5, 2), chk_name = "审核人" }, "N1");
             var bill = db.QueryItem("select * from u_indepot where id='N1'", null);
             Assert.Equal("1|2026-05-02 00:00:00|审核人", bill.GetString("chk_sure") + "|" + bill.GetString("chk_date") + "|" + bill.GetString("chk_name"));
@@ -97,12 +89,8 @@ namespace BRARINO.WmsIntf.DataAccess.Tests
             Assert.False(da.ExistsOutDepotBill(db, new { bill = "WMS2" }));
             da.AddOutdepot(db, new { id = "O1", code = "CK001", bill = "WMS2", cz_id = "IP2", depot_id = "D1", supplier_id = "P2" });
             Assert.True(da.ExistsOutDepotBill(db, new { bill = "WMS2" }));
-            da.AddOutdepotStyleSub(db, Sub, "O1");
-            da.AddOutdepotSub(db, Sub, "O1");
-            da.UpdateOutDepotSummany(db, "O1");
-            Assert.Equal("L0001:S1:3,L0002:S2:0|A1:2:L0001,A2:1:L0001,B1:0:L0002|3:300:120:300:150", Lines("u_outdepot", "O1"));
-            da.DeleteOutDepotSubByNumsInZero(db, "O1");
-            Assert.Equal("L0001:S1:3|A1:2:L0001,A2:1:L0001|3:300:120:300:150", Lines("u_outdepot", "O1"));
+            AssertBillFromSub("u_outdepot", "O1", (sub, id) => da.AddOutdepotStyleSub(db, sub, id), (sub, id) => da.AddOutdepotSub(db, sub, id),
+                id => da.UpdateOutDepotSummany(db, id), id => da.DeleteOutDepotSubByNumsInZero(db, id));
         }
     }
 }

@@ -46,12 +46,8 @@ namespace BRARINO.WmsIntf.DataAccess.Tests
                 da.AddMoveOrMsell(db, bill.Table, new { id = bill.Id, code = "YD" + bill.Id, cz_id = bill.Plan, setdepot_id = "D1", depot_id = "D2" });
                 Assert.True(da.ExiststMove(db, bill.Table, new { cz_id = bill.Plan }));
                 Assert.Equal(bill.Id, da.getMoveOrMsell(db, bill.Table, bill.Plan).GetString("id"));
-                da.AdddMoveOrMsellStyleSub(db, bill.Table, Sub, bill.Id);
-                da.AdddMoveOrMsellSub(db, bill.Table, Sub, bill.Id);
-                da.UpdateMoveOrMsellSummany(db, bill.Table, bill.Id);
-                Assert.Equal("L0001:S1:3,L0002:S2:0|A1:2:L0001,A2:1:L0001,B1:0:L0002|3:300:120:300:150", Lines(bill.Table, bill.Id));
-                bill.Delete(bill.Id);
-                Assert.Equal("L0001:S1:3|A1:2:L0001,A2:1:L0001|3:300:120:300:150", Lines(bill.Table, bill.Id));
+                AssertBillFromSub(bill.Table, bill.Id, (sub, id) => da.AdddMoveOrMsellStyleSub(db, bill.Table, sub, id), (sub, id) => da.AdddMoveOrMsellSub(db, bill.Table, sub, id),
+                    id => da.UpdateMoveOrMsellSummany(db, bill.Table, id), bill.Delete);
             }
             db.Update("u_move", new { sure = 1 }, new { id = "M1" });
             Assert.False(da.ExiststMove(db, "u_move", new { cz_id = "MP1" }));

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Cloud.Public;
 using Cloud.Public.Entity;
+using Xunit;
 
 namespace BRARINO.WmsIntf.DataAccess.Tests
 {
@@ -39,6 +40,19 @@ namespace BRARINO.WmsIntf.DataAccess.Tests
             var head = db.QueryItem("select znums, spsums, jcsums, xpsums, jpsums from " + table + " where id=@id", new { id });
             return string.Join(",", styles.ConvertAll(x => x["boxid"] + ":" + x["style_id"] + ":" + x["nums"])) + "|"
                 + string.Join(",", subs.ConvertAll(x => x["clothingid"] + ":" + x["nums"] + ":" + x["boxid"])) + "|" + string.Join(":", head.Values);
+        }
+
+        /// <summary>
+        /// 由 Sub 生成单据的款式行和条码行并汇总，再删去数量为 0 的明细
+        /// </summary>
+        protected void AssertBillFromSub(string table, string id, Action<string, string> addStyle, Action<string, string> addSub, Action<string> summary, Action<string> delete)
+        {
+            addStyle(Sub, id);
+            addSub(Sub, id);
+            summary(id);
+            Assert.Equal("L0001:S1:3,L0002:S2:0|A1:2:L0001,A2:1:L0001,B1:0:L0002|3:300:120:300:150", Lines(table, id));
+            delete(id);
+            Assert.Equal("L0001:S1:3|A1:2:L0001,A2:1:L0001|3:300:120:300:150", Lines(table, id));
         }
 
         protected static DbObject P(params string[] pairs)
