@@ -898,6 +898,10 @@ INNER JOIN c_myn_oc_s_mch c ON (a.selltype=c.fh_typename AND a.salestype=c.sales
 WHERE a.id=@id
 ";
             }
+            else
+            {
+                return;
+            }
             sql += @"
 UPDATE A
 SET A.nums_enddate=b.nums_enddate,A.sums_enddate=b.sums_enddate

@@ -142,6 +142,12 @@ namespace BRARINO.WmsIntf.DataAccess.Tests
             db.Update("u_sell", new { chk_sure = 1, chk_date = day }, new { id = "SL2" });
             da.Sure(db, "SL2", day, "U1", "登帐人", null, true);
             Assert.Equal("2026-09-20 00:00:00", db.QueryItem("select nums_enddate from u_sellstyle where id='SS3'", null).GetString("nums_enddate"));
+
+            // 其他计算方式：照常登帐，结束日期不变
+            db.Update("u_sell", new { sure = 0, selltype = "其他" }, new { id = "SL2" });
+            db.Update("u_sellstyle", new { nums_enddate = "2026-10-01 00:00:00" }, new { id = "SS3" });
+            da.Sure(db, "SL2", day, "U1", "登帐人", null, true);
+            Assert.Equal("1|2026-10-01 00:00:00", da.getItem(db, "SL2").GetString("sure") + "|" + db.QueryItem("select nums_enddate from u_sellstyle where id='SS3'", null).GetString("nums_enddate"));
         }
     }
 }
