@@ -148,7 +148,7 @@ WHERE A.code = @id
         public DbObject getczid(DbBase db, string code)
         {
             string sql = @"SELECT * FROM dbo.u_outindent WHERE code=@code";
-            return ((DbFactory)db).QueryItem(sql, new { code = code });
+            return db.QueryItem(sql, new { code = code });
         }
 
         public DbArray getoutindentsub(DbBase db, string code)
@@ -177,7 +177,7 @@ WHERE xuhao > 1
 SELECT TOP 1 STUFF((SELECT ',' + clothingid FROM #temp FOR XML PATH('')  ), 1, 1, '') AS str_check
 FROM #temp",str_sub));
 
-            return ((DbFactory)db).QueryItem(sb.ToString(), new
+            return db.QueryItem(sb.ToString(), new
             {
             });
         }
@@ -199,7 +199,7 @@ WHERE b.id IS NULL
 SELECT TOP 1 STUFF((SELECT ',' + clothingid FROM #temp FOR XML PATH('')  ), 1, 1, '') AS str_check
 FROM #temp", str_sub));
 
-            return ((DbFactory)db).QueryItem(sb.ToString(), new
+            return db.QueryItem(sb.ToString(), new
             {
             });
         }
@@ -215,7 +215,7 @@ FROM #temp", str_sub));
 
         public DbObject getclothingid(DbBase db, string code)
         {
-            return ((DbFactory)db).QueryItem("select id as clothing_id from b_clothing where clothingid=@code", new
+            return db.QueryItem("select id as clothing_id from b_clothing where clothingid=@code", new
             {
                 code = code
             });
@@ -223,7 +223,7 @@ FROM #temp", str_sub));
 
         public void edittmtake(DbBase db, DbObject obj, string code)
         {
-            ((DbFactory)db).Update("u_tmtake", new
+            db.Update("u_tmtake", new
             {
                 nums = obj.GetInt32("quantity"),
                 update_date = DateTime.Now,
@@ -278,7 +278,7 @@ INSERT  INTO [dbo].[u_tmtake]
 
         public DbObject getBill(DbBase db, string id)
         {
-            return ((DbFactory)db).QueryItem("select * from u_outindent where id=@id", new { id = id });
+            return db.QueryItem("select * from u_outindent where id=@id", new { id = id });
         }
 
         /// <summary>
@@ -338,7 +338,7 @@ SELECT dbo.func_newid(),@code,'L00001',b.style_id,SUM(a.cynums),MAX(a.j_cost),
 FROM {0} a,dbo.b_clothing b
 WHERE a.clothing_id=b.id
 GROUP BY b.style_id;", table);
-            ((DbFactory)db).Execute(sql,new {
+            db.Execute(sql,new {
                  code=id
             });
         }
@@ -355,7 +355,7 @@ SELECT dbo.func_newid(),@code AS code,c.id,a.clothing_id,a.cynums,
 FROM {0} a,dbo.b_clothing b,u_sellstyle c
 WHERE a.clothing_id=b.id AND b.style_id=c.style_id
 	AND c.code=@code", table);
-            ((DbFactory)db).Execute(sql,new {
+            db.Execute(sql,new {
                 code=id
             });
         }
@@ -366,7 +366,7 @@ WHERE a.clothing_id=b.id AND b.style_id=c.style_id
         public void updateOutsetSummanry(DbBase db, string id)
         {
            System.Data.DataTable dt= this.GetSummany2(db, id);
-           ((DbFactory)db).Update("u_sell", new
+           db.Update("u_sell", new
            {
                 znums =dt.Rows[0]["znums"],
                spsums=dt.Rows[0]["spsums"],
@@ -383,7 +383,7 @@ WHERE a.clothing_id=b.id AND b.style_id=c.style_id
             string sql = @"select sum(nums) as znums,sum(nums*s_price) as spsums,sum(nums*j_cost) as jcsums,
 sum(nums*x_price) as xpsums,sum(nums*j_price) as jpsums from u_sellsub where code=@code";
 
-            return ((DbFactory)db).QueryTable(sql, new
+            return db.QueryTable(sql, new
             {
                  code=code
             });

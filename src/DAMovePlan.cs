@@ -164,7 +164,7 @@ AND a.states=2
 AND ISNULL(A.ov_sure,0)=0
 --AND ISNULL(c.wms_depot_set,0)=1  
 AND code=@code ";
-            return ((DbFactory)db).QueryItem(sql, new { code = code });
+            return db.QueryItem(sql, new { code = code });
         }
 
         public DbObject getMoveOrMsell(DbBase db, string tablename,string cz_id)
@@ -177,7 +177,7 @@ FROM  view_"+tablename+" a"
       INNER JOIN dbo.view_b_depot B ON a.setdepot_id = B.id
       INNER JOIN dbo.view_b_depot c ON a.depot_id = c.id
 WHERE a.cz_id=@cz_id ";
-            return ((DbFactory)db).QueryItem(sql, new { cz_id = cz_id });
+            return db.QueryItem(sql, new { cz_id = cz_id });
         }
 
 
@@ -203,7 +203,7 @@ WHERE xuhao > 1
 SELECT TOP 1 STUFF((SELECT ',' + clothingid FROM #temp FOR XML PATH('')  ), 1, 1, '') AS str_check
 FROM #temp"
 , str_sub));
-            return ((DbFactory)db).QueryItem(sb.ToString(),new {});
+            return db.QueryItem(sb.ToString(),new {});
         }
 
         public DbObject CheckSubClothingValid(DbBase db, string str_sub)
@@ -222,11 +222,11 @@ WHERE b.id IS NULL
 SELECT TOP 1 STUFF((SELECT ',' + clothingid FROM #temp FOR XML PATH('')  ), 1, 1, '') AS str_check
 FROM #temp"
 , str_sub));
-            return ((DbFactory)db).QueryItem(sb.ToString(), new { });
+            return db.QueryItem(sb.ToString(), new { });
         }
         public void AddMoveOrMsell(DbBase db, string tablename, object data)
         {
-            ((DbFactory)db).Insert(tablename, data);
+            db.Insert(tablename, data);
         }
 
         public void AdddMoveOrMsellStyleSub(DbBase db, string tablename, string str_sub, string new_id)
@@ -243,7 +243,7 @@ FROM
 INNER JOIN dbo.b_clothing b ON a.clothingid = b.clothingid
 INNER JOIN dbo.b_style c ON b.style_id = c.id
 GROUP BY b.style_id", str_sub));
-            ((DbFactory)db).Execute(sb.ToString(), new { new_id = new_id });
+            db.Execute(sb.ToString(), new { new_id = new_id });
         }
 
         public void AdddMoveOrMsellSub(DbBase db, string tablename, string str_sub, string new_id)
@@ -259,7 +259,7 @@ FROM
 INNER JOIN dbo.b_clothing b ON a.clothingid = b.clothingid
 INNER JOIN dbo."+tablename+@"style c ON c.style_id = b.style_id
 WHERE c.code=@new_id", str_sub));
-            ((DbFactory)db).Execute(sb.ToString(), new { new_id = new_id });
+            db.Execute(sb.ToString(), new { new_id = new_id });
         }
 
         public void UpdateMoveOrMsellSummany(DbBase db, string tablename, string code)
@@ -273,12 +273,12 @@ WHERE c.code=@new_id", str_sub));
                 xpsums = data.Rows[0]["xpsums"],
                 jpsums = data.Rows[0]["jpsums"],
             };
-            ((DbFactory)db).Update(tablename, x, new { id = code });
+            db.Update(tablename, x, new { id = code });
         }
 
         public DataTable GetMoveOrMsellSummany(DbBase db, string tablename, string code)
         {
-            return ((DbFactory)db).QueryTable("select sum(nums) as znums,sum(nums*s_price) as spsums,sum(nums*j_cost) as jcsums,\r\n"
+            return db.QueryTable("select sum(nums) as znums,sum(nums*s_price) as spsums,sum(nums*j_cost) as jcsums,\r\n"
                 + "sum(nums*x_price) as xpsums,sum(nums*j_price) as jpsums from "+tablename+"sub where code=@code", new { code = code });
         }
 

@@ -196,7 +196,7 @@ FROM  dbo.view_u_sell a
       INNER JOIN dbo.view_b_depot B ON a.setdepot_id = B.id
       INNER JOIN dbo.view_b_depot c ON a.depot_id = c.id
 WHERE code=@code ";
-            return ((DbFactory)db).QueryItem(sql, new
+            return db.QueryItem(sql, new
             {
                 code = code
             });
@@ -264,7 +264,7 @@ WHERE xuhao > 1
 
 SELECT TOP 1 STUFF((SELECT ',' + clothingid FROM #temp FOR XML PATH('')  ), 1, 1, '') AS str_check
 FROM #temp", str_sub));
-            return ((DbFactory)db).QueryItem(stb.ToString(), new { });
+            return db.QueryItem(stb.ToString(), new { });
         }
         /// <summary>
         /// 检查条码是否有效
@@ -287,7 +287,7 @@ WHERE b.id IS NULL
 
 SELECT TOP 1 STUFF((SELECT ',' + clothingid FROM #temp FOR XML PATH('')  ), 1, 1, '') AS str_check
 FROM #temp", str_sub));
-            return ((DbFactory)db).QueryItem(stb.ToString(), new { });
+            return db.QueryItem(stb.ToString(), new { });
         }
         #endregion
         /// <summary>
@@ -313,7 +313,7 @@ FROM #temp", str_sub));
         /// <param name="data"></param>
         public void addTmbox(DbBase db, object data)
         {
-            ((DbFactory)db).Insert("u_tmbox", data);
+            db.Insert("u_tmbox", data);
 
         }
         /// <summary>
@@ -363,7 +363,7 @@ INSERT  INTO [dbo].[u_tmboxsub]
 update a
 set a.znums = isnull(b.znums,0)
 from u_tmbox a,sub b where a.id=b.code;";
-            ((DbFactory)db).Execute(sql, new { id = id });
+            db.Execute(sql, new { id = id });
         }
         /// <summary>
         /// 装箱后更新发货单
@@ -525,7 +525,7 @@ WHEN MATCHED THEN UPDATE SET
                             aa.take_name=bb.take_name,
                             aa.take_date=bb.take_date
 ;";
-            ((DbFactory)db).Execute(sql, data);
+            db.Execute(sql, data);
         }
 
         #endregion 

@@ -122,7 +122,7 @@ namespace BRARINO.WmsIntf.DataAccess
 SELECT * FROM view_b_depot AS a WHERE a.[depotid]=@depotid 
 --and isnull(wms_depot_set,0)=1 
 ");
-            return ((DbFactory)db).QueryItem(strsql.ToString(), new { depotid = depotid });
+            return db.QueryItem(strsql.ToString(), new { depotid = depotid });
         }
 
         public bool ExistsInventoryBill(Cloud.Public.DbFactory db, Object data)
@@ -147,7 +147,7 @@ WHERE xuhao > 1
 
 SELECT TOP 1 STUFF((SELECT ',' + clothingid FROM #temp FOR XML PATH('')  ), 1, 1, '') AS str_check
 FROM #temp", str_sub));
-            return ((DbFactory)db).QueryItem(strsql.ToString(), new { });
+            return db.QueryItem(strsql.ToString(), new { });
         }
 
         public Cloud.Public.DbObject CheckSubClothingValid(Cloud.Public.DbBase db, string str_sub)
@@ -165,7 +165,7 @@ WHERE b.id IS NULL
 
 SELECT TOP 1 STUFF((SELECT ',' + clothingid FROM #temp FOR XML PATH('')  ), 1, 1, '') AS str_check
 FROM #temp", str_sub));
-            return ((DbFactory)db).QueryItem(strsql.ToString(), new { });
+            return db.QueryItem(strsql.ToString(), new { });
         }
         #endregion
 
@@ -173,7 +173,7 @@ FROM #temp", str_sub));
 
         public void AddInventory(Cloud.Public.DbBase db, Object data)
         {
-            ((DbFactory)db).Insert("u_inventory", data);
+            db.Insert("u_inventory", data);
         }
 
         #region 插入款式
@@ -190,7 +190,7 @@ INNER JOIN dbo.b_clothing b ON a.clothingid = b.clothingid
 INNER JOIN dbo.b_style c ON b.style_id = c.id
 GROUP BY b.style_id";
             strsql = string.Format(strsql, str_sub);
-            ((DbFactory)db).Execute(strsql, new { new_id = new_id });
+            db.Execute(strsql, new { new_id = new_id });
         }
         #endregion
 
@@ -208,7 +208,7 @@ INNER JOIN dbo.b_clothing b ON a.clothingid = b.clothingid
 INNER JOIN dbo.u_inventorystyle c ON c.style_id = b.style_id
 WHERE c.code=@new_id", str_sub));
 
-            ((DbFactory)db).Execute(strsql.ToString(), new { new_id = new_id });
+            db.Execute(strsql.ToString(), new { new_id = new_id });
         }
 
         #endregion
@@ -218,7 +218,7 @@ WHERE c.code=@new_id", str_sub));
         public void UpdateInventorySummany(Cloud.Public.DbBase db, string code)
         {
             DataTable dt = GetInventorySummany(db, code);
-            ((DbFactory)db).Update("u_inventory", new
+            db.Update("u_inventory", new
             {
                 znums = dt.Rows[0]["znums"],
                 spsums = dt.Rows[0]["spsums"],
@@ -233,7 +233,7 @@ WHERE c.code=@new_id", str_sub));
             StringBuilder strsql = new StringBuilder();
             strsql.AppendLine(@"select sum(nums) as znums,sum(nums*s_price) as spsums,sum(nums*j_cost) as jcsums,
 sum(nums*x_price) as xpsums,sum(nums*j_price) as jpsums from u_inventorysub where code=@code");
-            return ((DbFactory)db).QueryTable(strsql.ToString(), new { code = code });
+            return db.QueryTable(strsql.ToString(), new { code = code });
         }
 
         #endregion
