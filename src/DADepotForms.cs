@@ -208,9 +208,7 @@ FROM #temp", str_sub));
         {
             string sql = "select top 1 1 from u_tmtake a,dbo.b_clothing b where a.clothing_id = b.id AND a.code=@code and b.clothingid=@clothingid";
 
-
-            bool b =((DbFactory)db).ExistsSql(sql, new { code = code, clothingid = clothingid });
-            return b;
+            return ((DbFactory)db).ExistsSql(sql, new { code = code, clothingid = clothingid });
         }
 
         public DbObject getclothingid(DbBase db, string code)

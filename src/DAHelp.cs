@@ -94,10 +94,9 @@ namespace BRARINO.WmsIntf.DataAccess
                 foreach (var obj in array)
                 {
                     bool is_extends = false;
-                    string obj_key = obj;
                     foreach (var dr in dao)
                     {                      
-                        if (dr.Key.Equals(obj_key))
+                        if (dr.Key.Equals(obj))
                         {
                             if (dr.Value == null || string.IsNullOrWhiteSpace(dr.Value.ToString()))
                             {
@@ -109,7 +108,7 @@ namespace BRARINO.WmsIntf.DataAccess
                     }
                     if (!is_extends)
                     {
-                        throw new Exception("参数" + obj_key + "为必填项");
+                        throw new Exception("参数" + obj + "为必填项");
                     }
                 }
             }

@@ -265,15 +265,14 @@ WHERE c.code=@new_id", str_sub));
         public void UpdateMoveOrMsellSummany(DbBase db, string tablename, string code)
         {
             DataTable data = GetMoveOrMsellSummany(db, tablename, code);
-            object x = new
+            db.Update(tablename, new
             {
                 znums = data.Rows[0]["znums"],
                 spsums = data.Rows[0]["spsums"],
                 jcsums = data.Rows[0]["jcsums"],
                 xpsums = data.Rows[0]["xpsums"],
                 jpsums = data.Rows[0]["jpsums"],
-            };
-            db.Update(tablename, x, new { id = code });
+            }, new { id = code });
         }
 
         public DataTable GetMoveOrMsellSummany(DbBase db, string tablename, string code)
@@ -321,8 +320,6 @@ AND a.code = @id", new { id = id });
 
         public bool checkInventory(DbFactory db, string depot_id, DateTime date)
         {
-            bool rtn = false;
-
             var item = db.QueryItem(@"select CAST(ISNULL(max(set_date),'1900-01-01') AS DATE) as date from 
 view_u_inventory 
 where chk_sure > 0 and depot_id = @depot_id and d_type in(0,1)
@@ -330,7 +327,7 @@ where chk_sure > 0 and depot_id = @depot_id and d_type in(0,1)
 
             if (item.IsEmpty())
             {
-                return rtn;
+                return false;
             }
 
             return item.GetDateTime("date").Date >= date.Date;

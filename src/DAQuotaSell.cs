@@ -163,11 +163,10 @@ FROM  dbo.view_u_sellsub A
       INNER JOIN dbo.view_b_clothing B ON A.clothing_id = B.id
 WHERE A.code = @id
 ");
-            var pl = new
+            return db.Query(stb.ToString(), new
             {
                 id = id
-            };
-            return db.Query(stb.ToString(), pl);
+            });
         }
         /// <summary>
         /// 查找来源
@@ -731,7 +730,6 @@ WHEN MATCHED THEN UPDATE SET
         /// <returns></returns>
         public bool checkInventory(DbFactory db, string depot_id, DateTime date)
         {
-            bool flag = false;
             //取最大的盘点单日期
             DbObject value = db.QueryItem(@"select CAST(ISNULL(max(set_date),'1900-01-01') AS DATE) as date from 
 view_u_inventory 
@@ -742,7 +740,7 @@ where chk_sure > 0 and depot_id = @depot_id and d_type in(0,1)
             });
             if (value.IsEmpty())
             {
-                return flag;
+                return false;
             }
             return value.GetDateTime("date").Date >= date.Date;
         }
