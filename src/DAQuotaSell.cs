@@ -115,7 +115,7 @@ AND ISNULL(A.d_type,0) >=0   --退货收货差异产生的发货单屏蔽
             pt.Sql = stb.ToString();
             pt.PrimaryKey = " crdate ";
 
-            var v = db.PageQuery(pt, new
+            var list = db.PageQuery(pt, new
             {
                 set_date_begin = p.GetString("set_date_begin"),
                 set_date_end = p.GetString("set_date_end"),
@@ -126,21 +126,21 @@ AND ISNULL(A.d_type,0) >=0   --退货收货差异产生的发货单屏蔽
                 set_depotid = p.GetString("set_depotid"),
                 get_depotid = p.GetString("get_depotid")
             });
-            if (v != null && v.Data != null)
+            if (list != null && list.Data != null)
             {
-                if (v.Data.Count > 0)
+                if (list.Data.Count > 0)
                 {
-                    for (int i = 0; i < v.Data.Count; i++)
+                    for (int i = 0; i < list.Data.Count; i++)
                     {
-                        DbArray skus = SelQuotaSellSub(db, v.Data[i]["id"].ToString());
+                        DbArray skus = SelQuotaSellSub(db, list.Data[i]["id"].ToString());
                         if (skus != null && skus.Count > 0)
                         {
-                            v.Data[i].Add("skus", skus);
+                            list.Data[i].Add("skus", skus);
                         }
                     }
                 }
             }
-            return v;
+            return list;
         }
         /// <summary>
         /// 取单据款式明细
