@@ -93,7 +93,7 @@ namespace BRARINO.WmsIntf.DataAccess
             {
                 foreach (var obj in array)
                 {
-                    bool is_extends = false;
+                    bool is_exists = false;
                     foreach (var dr in dao)
                     {                      
                         if (dr.Key.Equals(obj))
@@ -102,11 +102,11 @@ namespace BRARINO.WmsIntf.DataAccess
                             {
                                 throw new Exception("参数" + dr.Key + "的值不能为空");
                             }
-                            is_extends = true;
+                            is_exists = true;
                             break;
                         }               
                     }
-                    if (!is_extends)
+                    if (!is_exists)
                     {
                         throw new Exception("参数" + obj + "为必填项");
                     }
